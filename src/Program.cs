@@ -176,7 +176,7 @@ namespace NorraVel {
 								// Status is cached by ServiceController, so Refresh after each
 								// check is what lets the next pass see the new state.
 								if (DSCService.Status == ServiceControllerStatus.Stopped) {
-									Console.WriteLine("{0} is running", DSCService.ServiceName);
+									Console.WriteLine("{0} is stopped", DSCService.ServiceName);
 									stopped = true;
 								}
 								DSCService.Refresh();
