@@ -51,7 +51,6 @@ namespace System.ServiceProcess {
 		}
 
 		private void Record(ServiceControllerStatus state) {
-			if (!Directory.Exists(folder)) throw new InvalidOperationException("Cannot open " + ServiceName + " service on computer '.'.");
 			File.WriteAllText(Path.Combine(folder, "status"), state.ToString());
 		}
 	}
