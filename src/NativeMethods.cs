@@ -12,6 +12,9 @@ namespace NorraVel {
 		[DllImport("advapi32.dll", EntryPoint = "ChangeServiceConfigW", CharSet = CharSet.Unicode, SetLastError = true)]
 		public static extern bool ChangeServiceConfig(IntPtr hService, UInt32 nServiceType, UInt32 nStartType, UInt32 nErrorControl, String lpBinaryPathName, String lpLoadOrderGroup, IntPtr lpdwTagId, String lpDependencies, String lpServiceStartName, String lpPassword, String lpDisplayName);
 
+		[DllImport("advapi32.dll", SetLastError = true)]
+		public static extern bool CloseServiceHandle(IntPtr hSCObject);
+
 		private NativeMethods() {}    // hide
 	}
 

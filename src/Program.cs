@@ -111,6 +111,7 @@ namespace NorraVel {
 
 				RegistryKey rkTest3 = Registry.LocalMachine.CreateSubKey(baseKeyPath2);
 				rkTest3.SetValue("DisableUpload", 1);
+				rkTest3.Close();
 
 			}
 			EventLog.WriteEntry("NorraVel", "Consent #2 Handled", EventLogEntryType.Information);
@@ -136,6 +137,7 @@ namespace NorraVel {
 
 
 			}catch {}
+			rkTest2.Close();
 
 			EventLog.WriteEntry("NorraVel", "Consent #1 Handled", EventLogEntryType.Information);
 
@@ -152,6 +154,8 @@ namespace NorraVel {
 				int error = Marshal.GetLastWin32Error();
 				Console.WriteLine("ChangeServiceConfig error: {0}", error);
 			} 
+			NativeMethods.CloseServiceHandle(hService);
+			NativeMethods.CloseServiceHandle(SCM_handle);
 
 
 			bool stopped = false;
@@ -160,8 +164,10 @@ namespace NorraVel {
 				EventLog.WriteEntry("NorraVel", "Stopping Service", EventLogEntryType.Information);
 				try {
 					DSCService = new ServiceController(ServiceName);
+					_ = DSCService.Status;    // throws here, not below, for a service that is not installed
 				} catch {
 					Console.WriteLine("Constructor failure for ServiceController");
+					DSCService = null;
 				}
 				// Only a running service is stopped; the wait polls every 3 s up to 20 times, so
 				// about 60 s at most.
@@ -189,7 +195,7 @@ namespace NorraVel {
 						DSCService.Close();
 						DSCService.Dispose();
 
-					} catch (System.ComponentModel.Win32Exception e) {
+					} catch (Exception e) {
 						Console.WriteLine("Exception starting service: {0}", e.Message);
 					}
 
@@ -207,11 +213,13 @@ namespace NorraVel {
 				EventLog.WriteEntry("NorraVel", "Starting Service: "+ServiceName, EventLogEntryType.Information);
 				try {
 					DSCService = new ServiceController(ServiceName);
+					_ = DSCService.Status;    // throws here, not below, for a service that is not installed
 				} catch {
 					Console.WriteLine("Constructor failure for ServiceController");
+					DSCService = null;
 				}
 				// Any non-running state, including a pending one, triggers Start, which throws if
-				// the service cannot start from that state.
+				// the service cannot start from that state; the catch below reports it.
 				if (DSCService != null && DSCService.Status != ServiceControllerStatus.Running) {
 					try {
 						DSCService.Start();
@@ -234,7 +242,7 @@ namespace NorraVel {
 						DSCService.Close();
 						DSCService.Dispose();
 
-					} catch (System.ComponentModel.Win32Exception e) {
+					} catch (Exception e) {
 						Console.WriteLine("Exception starting service: {0}", e.Message);
 					}
 
@@ -257,6 +265,7 @@ namespace NorraVel {
 					// The Run entry is named by ProviderID, so rerunning overwrites it rather than
 					// adding a duplicate.
 					rkTestRunKey.SetValue(ProviderID, "\"" + installRoot + "\" /P " + ProviderID);
+					rkTestRunKey.Close();
 					EventLog.WriteEntry("NorraVel", "Set run key: " + ProviderID + " : " + installRoot);
 				} catch(Exception e) {
 					EventLog.WriteEntry("NorraVel", "Error writing run key: " + e.Message);

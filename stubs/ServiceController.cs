@@ -34,7 +34,9 @@ namespace System.ServiceProcess {
 			}
 		}
 
+		// The Service Control Manager starts only a stopped service.
 		public void Start() {
+			if (Status != ServiceControllerStatus.Stopped) throw new InvalidOperationException("Cannot start service " + ServiceName + " on computer '.'.");
 			Record(ServiceControllerStatus.Running);
 		}
 

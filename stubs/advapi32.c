@@ -1,5 +1,5 @@
 /* Stand-in for the Windows Service Control Manager's advapi32.dll, for running NorraVel off Windows.
- * Only the three calls that NativeMethods declares. The service database is the folder named by
+ * Only the calls that NativeMethods declares. The service database is the folder named by
  * SCM_DATABASE, one sub-folder a service; ChangeServiceConfigW writes "type start errorControl"
  * into the service's file `config`. Errors are Win32 codes left in errno. */
 #include <errno.h>
@@ -64,4 +64,13 @@ int ChangeServiceConfigW(void *service, uint32_t type, uint32_t start, uint32_t 
 	if (f == NULL) return 0;
 	fprintf(f, "%u %u %u\n", type, start, errorControl);
 	return fclose(f) == 0;
+}
+
+int CloseServiceHandle(void *handle) {
+	if (handle == NULL) {
+		errno = ERROR_INVALID_HANDLE;
+		return 0;
+	}
+	free(handle);
+	return 1;
 }
