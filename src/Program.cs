@@ -82,14 +82,14 @@ namespace NorraVel {
 
 			EventLog.WriteEntry("NorraVel", "Provider ID: "+ProviderID, EventLogEntryType.Information);
 
-			String baseKeyPath2 = "Software\\SupportSoft\\ProviderList\\" + ProviderID + "\\users\\_default";
+			String userKeyPath = "Software\\SupportSoft\\ProviderList\\" + ProviderID + "\\users\\_default";
 
-			RegistryKey rkTest2 = Registry.LocalMachine.CreateSubKey(baseKeyPath2);
+			RegistryKey defaultUserKey = Registry.LocalMachine.CreateSubKey(userKeyPath);
 
 
 			// Concatenating with "" turns a missing value (null) into "", so upload consent is
 			// only derived the first time; any existing DisableUpload, even 0, is left alone.
-			String disableUpload = "" + rkTest2.GetValue("DisableUpload");
+			String disableUpload = "" + defaultUserKey.GetValue("DisableUpload");
 			if (disableUpload == "") {
 				String OOBE_USAGE = "";
                 try {
@@ -101,17 +101,17 @@ namespace NorraVel {
 
 				// Only the text "true", compared lowercased, enables upload; anything else
 				// disables it.
-				if (OOBE_USAGE == "true") rkTest2.SetValue("DisableUpload", 0);
-                else rkTest2.SetValue("DisableUpload", 1);
+				if (OOBE_USAGE == "true") defaultUserKey.SetValue("DisableUpload", 0);
+                else defaultUserKey.SetValue("DisableUpload", 1);
 
 
 				// The System user always gets uploads disabled, but only on the same first run
 				// that sets _default.
-				baseKeyPath2 = "Software\\SupportSoft\\ProviderList\\" + ProviderID + "\\users\\System";
+				userKeyPath = "Software\\SupportSoft\\ProviderList\\" + ProviderID + "\\users\\System";
 
-				RegistryKey rkTest3 = Registry.LocalMachine.CreateSubKey(baseKeyPath2);
-				rkTest3.SetValue("DisableUpload", 1);
-				rkTest3.Close();
+				RegistryKey systemUserKey = Registry.LocalMachine.CreateSubKey(userKeyPath);
+				systemUserKey.SetValue("DisableUpload", 1);
+				systemUserKey.Close();
 
 			}
 			EventLog.WriteEntry("NorraVel", "Consent #2 Handled", EventLogEntryType.Information);
@@ -119,7 +119,7 @@ namespace NorraVel {
 			
 			// A missing value gives null here, so the IndexOf calls below throw and the catch
 			// skips the update step.
-			String updateState = (String)rkTest2.GetValue(ProviderID);
+			String updateState = (String)defaultUserKey.GetValue(ProviderID);
 
 			try {
 				// A value passed after /updateconsent wins over the stored "Updates" consent. It
@@ -130,14 +130,14 @@ namespace NorraVel {
 				// global y" when consent is "true"; a value already holding the target marker is
 				// left unchanged.
 				if(tempvalue == "true" && updateState.IndexOf("noman") > -1 ) {
-					rkTest2.SetValue(ProviderID, updateState.Replace("noman","global"));
+					defaultUserKey.SetValue(ProviderID, updateState.Replace("noman","global"));
 				}else if(tempvalue == "false" && updateState.IndexOf("global") > -1) {
-					rkTest2.SetValue(ProviderID, updateState.Replace("global","noman"));
+					defaultUserKey.SetValue(ProviderID, updateState.Replace("global","noman"));
 				}
 
 
 			}catch {}
-			rkTest2.Close();
+			defaultUserKey.Close();
 
 			EventLog.WriteEntry("NorraVel", "Consent #1 Handled", EventLogEntryType.Information);
 
@@ -261,11 +261,11 @@ namespace NorraVel {
 					String installRoot = (String) Registry.LocalMachine.OpenSubKey("SOFTWARE\\SupportSoft\\ProviderList\\" + ProviderID + "\\InstallPaths",false).GetValue("ProgramRoot");
 					installRoot += "bin\\sprtcmd.exe";
 
-					RegistryKey rkTestRunKey = Registry.LocalMachine.OpenSubKey(Constants.WINDOWS_RUN_KEY, true);
+					RegistryKey runKey = Registry.LocalMachine.OpenSubKey(Constants.WINDOWS_RUN_KEY, true);
 					// The Run entry is named by ProviderID, so rerunning overwrites it rather than
 					// adding a duplicate.
-					rkTestRunKey.SetValue(ProviderID, "\"" + installRoot + "\" /P " + ProviderID);
-					rkTestRunKey.Close();
+					runKey.SetValue(ProviderID, "\"" + installRoot + "\" /P " + ProviderID);
+					runKey.Close();
 					EventLog.WriteEntry("NorraVel", "Set run key: " + ProviderID + " : " + installRoot);
 				} catch(Exception e) {
 					EventLog.WriteEntry("NorraVel", "Error writing run key: " + e.Message);
