@@ -44,23 +44,23 @@ namespace NorraVel {
 			bool start_it = false;
 			bool fix_runkey = false;
 			bool set_provider_id = false;
-			bool set_consent_handled = false;
+			bool set_update_consent = false;
 			String ProviderID = Constants.DSC_PROVIDER_ID;
 			String ServiceName = "sprtsvc_" + ProviderID;
-			String tempvalue = "";
+			String updateConsent = "";
 
 			for (int a = 0; a < args.Length;a++) {
 				if(args[a].ToLower().Equals("/p")) set_provider_id = true;
-				else if (args[a].ToLower().Equals("/updateconsent")) set_consent_handled = true;
+				else if (args[a].ToLower().Equals("/updateconsent")) set_update_consent = true;
 				else if(args[a].ToLower().Equals("/stopservice")) stop_it = true;
 				else if(args[a].ToLower().Equals("/startservice")) start_it = true;
 				else if(args[a].ToLower().Equals("/runkey")) fix_runkey = true;
 				else if(set_provider_id) {
 					ProviderID = args[a];
 					set_provider_id = false;
-				}else if (set_consent_handled) {
-					tempvalue = args[a];
-					set_consent_handled = false;
+				}else if (set_update_consent) {
+					updateConsent = args[a];
+					set_update_consent = false;
 				}
 			}
 			
@@ -124,14 +124,14 @@ namespace NorraVel {
 			try {
 				// A value passed after /updateconsent wins over the stored "Updates" consent. It
 				// is compared as given, so "TRUE" matches neither branch.
-				if(tempvalue=="") tempvalue = ((String)Registry.LocalMachine.OpenSubKey(Constants.OOBE_CONSENT_KEY).GetValue("Updates")).ToLower();
+				if(updateConsent=="") updateConsent = ((String)Registry.LocalMachine.OpenSubKey(Constants.OOBE_CONSENT_KEY).GetValue("Updates")).ToLower();
 
 				// Swaps the first-found markers in both directions, e.g. "x noman y" becomes "x
 				// global y" when consent is "true"; a value already holding the target marker is
 				// left unchanged.
-				if(tempvalue == "true" && updateState.IndexOf("noman") > -1 ) {
+				if(updateConsent == "true" && updateState.IndexOf("noman") > -1 ) {
 					defaultUserKey.SetValue(ProviderID, updateState.Replace("noman","global"));
-				}else if(tempvalue == "false" && updateState.IndexOf("global") > -1) {
+				}else if(updateConsent == "false" && updateState.IndexOf("global") > -1) {
 					defaultUserKey.SetValue(ProviderID, updateState.Replace("global","noman"));
 				}
 
